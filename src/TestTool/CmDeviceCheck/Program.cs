@@ -17,24 +17,24 @@ namespace CmDeviceCheck
         {
             string DriverFolder;
             string exePath = AppDomain.CurrentDomain.BaseDirectory;
-            exePath = exePath.Substring(0, exePath.LastIndexOf('\\'));//debug folder
-            exePath = exePath.Substring(0, exePath.LastIndexOf('\\'));//CmApp folder
+            exePath = exePath.Substring(0, exePath.LastIndexOf(Path.DirectorySeparatorChar));//debug folder
+            exePath = exePath.Substring(0, exePath.LastIndexOf(Path.DirectorySeparatorChar));//CmApp folder
                                                                       //CmApp/ApoDriver/Driver
-            DriverFolder = exePath + "\\ApoDriver\\Driver";
+            DriverFolder = Path.Combine(exePath, "ApoDriver", "Driver");
             string driver_path1 = DriverFolder;
             if (!Directory.Exists(DriverFolder))
             {
                 exePath = AppDomain.CurrentDomain.BaseDirectory;
-                exePath = exePath.Substring(0, exePath.LastIndexOf('\\'));//debug folder
-                exePath = exePath.Substring(0, exePath.LastIndexOf('\\'));//cmapp folder
+                exePath = exePath.Substring(0, exePath.LastIndexOf(Path.DirectorySeparatorChar));//debug folder
+                exePath = exePath.Substring(0, exePath.LastIndexOf(Path.DirectorySeparatorChar));//cmapp folder
 
                 if (Helper.Tools.IsWin11OrAbove())
                 {
-                    DriverFolder = exePath + "\\Driver\\WIN11";
+                    DriverFolder = Path.Combine(exePath, "Driver", "WIN11");
                 }
                 else
                 {
-                    DriverFolder = exePath + "\\Driver\\WIN10";
+                    DriverFolder = Path.Combine(exePath, "Driver", "WIN10");
                 }
 
                 if (!Directory.Exists(DriverFolder))
