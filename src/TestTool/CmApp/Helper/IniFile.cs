@@ -28,22 +28,18 @@ namespace Helper
                 sectionIndex = lines.Count - 1;
             }
 
-            int insertIndex = sectionIndex + 1;
-            for (int i = sectionIndex + 1; i < lines.Count && !lines[i].Trim().StartsWith("["); i++)
+            int keyIndex = sectionIndex + 1;
+            while (keyIndex < lines.Count && !lines[keyIndex].Trim().StartsWith("["))
             {
-                int equalIndex = lines[i].IndexOf('=');
-                if (equalIndex > 0 && lines[i].Substring(0, equalIndex).Trim().Equals(Key, StringComparison.OrdinalIgnoreCase))
+                int equalIndex = lines[keyIndex].IndexOf('=');
+                if (equalIndex > 0 && lines[keyIndex].Substring(0, equalIndex).Trim().Equals(Key, StringComparison.OrdinalIgnoreCase))
                 {
-                    lines.RemoveAt(i);
-                    insertIndex = i;
+                    lines.RemoveAt(keyIndex);
                     break;
                 }
-                if (lines[i].Trim().Length > 0)
-                {
-                    insertIndex = i + 1;
-                }
+                keyIndex++;
             }
-            lines.Insert(insertIndex, Key + "=" + Value);
+            lines.Insert(keyIndex, Key + "=" + Value);
             File.WriteAllLines(iniPath, lines);
         }
     }
