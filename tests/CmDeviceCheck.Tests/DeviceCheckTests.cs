@@ -69,6 +69,14 @@ namespace CmDeviceCheck.Tests
         }
 
         [Fact]
+        public void LineWithShortVendorMarkerIsSkipped()
+        {
+            Run("ApoDriver/Driver", "; Realtek USB\\VID_0BDA\n" + TwoIds, true);
+
+            Assert.Equal("[SETUP]\nDEVICE=1\n", File.ReadAllText(IniPath));
+        }
+
+        [Fact]
         public void NoDeviceReplacesDeviceOneWithZeroAndKeepsOtherLines()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(IniPath));

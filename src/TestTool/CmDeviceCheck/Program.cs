@@ -80,7 +80,7 @@ namespace CmDeviceCheck
             List<string> deviceID_VID_PID_List = new List<string>();
             foreach (string str in lines)
             {
-                if (str.Contains("USB\\VID_"))
+                if (str.Contains("USB\\VID_") && str.Length - str.IndexOf("USB\\VID_") >= 21)
                 {
                     string deviceStr = str.Substring(str.IndexOf("USB\\VID_"), 21);
                     deviceID_VID_PID_List.Add(deviceStr);
