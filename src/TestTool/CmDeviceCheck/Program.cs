@@ -21,7 +21,7 @@ namespace CmDeviceCheck
             exePath = exePath.Substring(0, exePath.LastIndexOf(Path.DirectorySeparatorChar));//CmApp folder
                                                                       //CmApp/ApoDriver/Driver
             DriverFolder = Path.Combine(exePath, "ApoDriver", "Driver");
-            string driver_path1 = DriverFolder;
+            string apoDriverFolder = DriverFolder;
             if (!Directory.Exists(DriverFolder))
             {
                 exePath = AppDomain.CurrentDomain.BaseDirectory;
@@ -39,7 +39,7 @@ namespace CmDeviceCheck
 
                 if (!Directory.Exists(DriverFolder))
                 {
-                    DebugMessageWriteLine("Apo Driver Folder Not Found: " + driver_path1);
+                    DebugMessageWriteLine("Apo Driver Folder Not Found: " + apoDriverFolder);
                     DebugMessageWriteLine("Win10/Win11 Driver Folder Not Found: " + DriverFolder);
                     return;
                 }
