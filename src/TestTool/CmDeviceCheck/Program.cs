@@ -124,12 +124,10 @@ namespace CmDeviceCheck
             string deviceIdStrLine;
             while ((deviceIdStrLine = streamReader.ReadLine()) != null)
             {
+                if (deviceIdStrLine.ToUpper().Contains(deviceID.ToUpper()))
                 {
-                    if (deviceIdStrLine.ToUpper().Contains(deviceID.ToUpper()))
-                    {
-                        deviceExist = true;
-                        break;
-                    }
+                    deviceExist = true;
+                    break;
                 }
             }
             return 0;
