@@ -9,8 +9,8 @@ namespace Helper
         {
             const string regTableStr = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion";
             string productName = Registry.GetValue(regTableStr, @"productName", "").ToString();
-            string displayVersion = Registry.GetValue(regTableStr, @"ReleaseId", "").ToString();
-            string clrVersion = Environment.OSVersion.Version.ToString();
+            string releaseId = Registry.GetValue(regTableStr, @"ReleaseId", "").ToString();
+            string osVersion = Environment.OSVersion.Version.ToString();
             bool is64Bit = Environment.Is64BitOperatingSystem;
             string CurrentBuildNumber = Registry.GetValue(regTableStr, @"CurrentBuildNumber", "").ToString();
             string UBR = Registry.GetValue(regTableStr, @"UBR", "").ToString();
